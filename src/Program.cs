@@ -48,10 +48,11 @@ namespace ConsoleApplication6
                 oCmd1.StartInfo.FileName = sCmd1;
                 oCmd1.StartInfo.Arguments = sArguments;
                 oCmd1.Start();
-                // ReadToEnd blocks until the child closes its output, so this waits for the
-                // command to finish; the process is never waited on or disposed, and its exit code
-                // is not checked.
+                // ReadToEnd blocks until the child closes its output; the process is then waited on
+                // and disposed, and its exit code is not checked.
                 string strOutput = "\n" + sCmd1 + " " + sArguments + "\n " + oCmd1.StandardOutput.ReadToEnd();
+                oCmd1.WaitForExit();
+                oCmd1.Dispose();
                 return strOutput;
             }
             catch (Exception sCmd2Exception)
