@@ -79,7 +79,7 @@ namespace ConsoleApplication6
             {
                 // Opens in append mode, creating the file if absent; an exception while writing
                 // skips Close and leaves the handle to the finalizer.
-                StreamWriter sw = new StreamWriter(@sFileName, true);
+                StreamWriter sw = new StreamWriter(sFileName, true);
                 if (bIncludeDate)
                 {
                     sw.WriteLine(DateTime.Now.ToString() + " - " + sInputText);
