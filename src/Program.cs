@@ -55,10 +55,10 @@ namespace ConsoleApplication6
                 oCmd1.Dispose();
                 return strOutput;
             }
-            catch (Exception sCmd2Exception)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(sCmd2Exception.ToString());
-                return sCmd2Exception.ToString();
+                System.Console.WriteLine(ex.ToString());
+                return ex.ToString();
             }
         }
 
